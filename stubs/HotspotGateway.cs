@@ -3,8 +3,8 @@
  * and password and speaks WISPr 1.0 over an HttpListener at the prefix its host gives: the start
  * page sends a Redirect message while no one is logged in, the login redirects to a login-result
  * URL (or answers a failed authentication notification), the login result redirects to the status
- * URL whose POST answers the success notification with the logoff URL, and the logoff ends the
- * login. The login-result URL answers while the login lasts, for the keep-alive ticker.
+ * URL whose POST answers the success notification with the logoff URL (or, while the account's
+ * access is not granted, a failed one that ends the login), and the logoff ends the login. The login-result URL answers while the login lasts, for the keep-alive ticker.
  */
 using System;
 using System.Collections.Specialized;
@@ -41,6 +41,11 @@ namespace Fendavel.MSystemHlp.WLAN
         public String StartUrl { get { return _prefix + "start"; } }
         public String LogoffUrl { get { return _prefix + "logoff"; } }
         public Boolean IsLoggedIn { get { return _loggedInToken != null; } }
+
+        /// <summary>
+        /// False for an account whose credentials are right but that may not go online.
+        /// </summary>
+        public Boolean AccessGranted { get; set; } = true;
 
         public void Dispose()
         {
@@ -102,12 +107,16 @@ namespace Fendavel.MSystemHlp.WLAN
                         Reply(context, 403, null, "");
                     break;
                 case "status":
-                    if (isCurrent)
+                    if (isCurrent && AccessGranted)
                         Reply(context, 200, null, Wispr("AuthenticationReply", 120, 50, Element("ReplyMessage", "Login succeeded")
                             + Element("LoginResultsURL", _prefix + "loginresult?token=" + token)
                             + Element("LogoffURL", _prefix + "logoff?token=" + token)));
                     else
-                        Reply(context, 200, null, Wispr("AuthenticationReply", 120, 100, Element("ReplyMessage", "Unknown session")));
+                    {
+                        if (isCurrent)
+                            _loggedInToken = null;
+                        Reply(context, 200, null, Wispr("AuthenticationReply", 120, 100, Element("ReplyMessage", "Access not granted")));
+                    }
                     break;
                 case "logoff":
                     if (isCurrent)

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace MCommon.Tests
+{
+    static class TestHosts
+    {
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Waits up to five seconds for the condition.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        public static List<T> Snapshot<T>(List<T> list)
+        {
+            lock (list)
+                return new List<T>(list);
+        }
+    }
+}
