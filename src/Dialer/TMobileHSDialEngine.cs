@@ -253,6 +253,11 @@ namespace MCommon.Dialer
                 // Resetting the stage lets a redial after an earlier login or hangup start again
                 // with the WLAN connection.
                 _DialState = TMobileDialState.WlanDial;
+                // The break event of an earlier dial's Break must not cancel this dial's login.
+                if (_BreakEvent != null)
+                {
+                    _BreakEvent.Reset();
+                }
 
                 if (this._WLanDialer == null)
                 {

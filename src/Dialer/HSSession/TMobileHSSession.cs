@@ -69,8 +69,8 @@ namespace MCommon.Dialer.HSSession
             foreach (Func<WLANERRES> step in steps)
             {
                 // A break is the caller's own doing, so it ends the login without an error code.
-                WLANERRES result = WLANERRES.NONE;
-                if ((breakEvent != null && breakEvent.WaitOne(0)) || (result = step()) != WLANERRES.NONE)
+                WLANERRES result = step();
+                if (result != WLANERRES.NONE || (breakEvent != null && breakEvent.WaitOne(0)))
                 {
                     ReportState(WLANCONNSTATE.DISCONNECTED, result);
                     return;
