@@ -17,10 +17,10 @@ namespace MCommon.Tests
             return port;
         }
 
-        /// <summary>Waits up to five seconds for the condition.</summary>
-        public static bool WaitFor(Func<bool> condition)
+        /// <summary>Waits up to the seconds given for the condition.</summary>
+        public static bool WaitFor(Func<bool> condition, int seconds = 5)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
                 Thread.Sleep(50);
             return condition();
         }
