@@ -45,6 +45,14 @@ namespace MCommon.Tests
             return provider;
         }
 
+        void AssertTickerStopped()
+        {
+            Thread.Sleep(250);
+            int ticks = _events.Count("sessmanag");
+            Thread.Sleep(300);
+            Assert.Equal(ticks, _events.Count("sessmanag"));
+        }
+
         [Fact]
         public void RightCredentialsLogIn()
         {
@@ -64,10 +72,7 @@ namespace MCommon.Tests
             Assert.Equal(WLANERRES.NONE, provider.ProcessSessManagOK());
             Assert.True(TestHosts.WaitFor(() => _events.Count("sessmanag NONE 302") >= 3));
             provider.StopAliveTicker();
-            Thread.Sleep(250);
-            int ticks = _events.Count("sessmanag");
-            Thread.Sleep(300);
-            Assert.Equal(ticks, _events.Count("sessmanag"));
+            AssertTickerStopped();
         }
 
         [Fact]
@@ -78,10 +83,7 @@ namespace MCommon.Tests
             provider.ProcessSessManagOK();
             Assert.Equal(WLANERRES.NONE, provider.Logout());
             Assert.False(_gateway.IsLoggedIn);
-            Thread.Sleep(250);
-            int ticks = _events.Count("sessmanag");
-            Thread.Sleep(300);
-            Assert.Equal(ticks, _events.Count("sessmanag"));
+            AssertTickerStopped();
         }
 
         [Fact]
