@@ -84,14 +84,12 @@ namespace Fendavel.MSystemHlp.WLAN
 
         private readonly IProviderEvents m_providerEvents;
         private String m_redirectURL2DoAuthenticate;
-        protected readonly WlanHotspotAuthentication m_hotspotAuth;
         protected HttpSession m_session;
         protected WebExceptionStatus m_dwErrorFromInternet = WebExceptionStatus.Success;
 
         protected WLanProvider(IProviderEvents providerEvents, WlanHotspotAuthentication hotspotAuth)
         {
             m_providerEvents = providerEvents;
-            m_hotspotAuth = hotspotAuth;
         }
 
         public virtual Boolean WithAuthentication()
