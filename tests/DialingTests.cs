@@ -148,6 +148,10 @@ namespace MCommon.Tests
             StartLogin("wrong");
             Assert.True(_rec.WaitFor("TMobileHS OFFLINE IFT_E_DIAL_TMOBILE_WRONGCREDENTIALS"));
             Assert.Contains("TMobileHS comerror IFT_E_DIAL_TMOBILE_WRONGCREDENTIALS", _rec.Events);
+            WebExceptionStatus status;
+            string text;
+            Connecting.TMobileDialer.GetLastErrorExtInfo(out status, out text);
+            Assert.Equal("Invalid user name or password", text);
         }
 
         [Fact]

@@ -825,6 +825,7 @@ namespace MCommon.Dialer
                             this._Res.TMobileHSResult = lWLanError;
 
                             lDialError = (this._WLanDialer as WLanDialEngine).priv_Event2GetIFTError(lWLanEvent, lWLanError);
+                            this._Res.DialError = lDialError;
                         }
 
                         // A DISCONN event without an error code still reports OFFLINE, with S_OK.
