@@ -1,7 +1,7 @@
 /*
  * Keeps a client of the local info service and reacts to two system events for it. The constructor
  * subscribes to power-mode and user-preference changes on SystemEvents, and Dispose removes both
- * handlers. On suspend the scan in _main is stopped. On resume the synced lists are dropped at
+ * handlers and releases the Info client, the resume timer and the wait handle. On suspend the scan in _main is stopped. On resume the synced lists are dropped at
  * once and the scan is restarted about six seconds later, either on a background thread or, if
  * that thread can't be started, on a timer that fires once. Preference changes read the proxy
  * settings and push them to the service for ClientGuid. The list getters all go through the lazily
@@ -37,7 +37,7 @@ namespace MCommon
 
         /// <summary>
         /// Used only by the resume fallback; it is disposed and cleared inside its own first
-        /// callback.
+        /// callback, or disposed by Dispose.
         /// </summary>
         Timer _stateTimer;
 
@@ -208,6 +208,10 @@ namespace MCommon
         {
             SystemEvents.PowerModeChanged -= new PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
             SystemEvents.UserPreferenceChanged -= new UserPreferenceChangedEventHandler(SystemEvents_UserPreferenceChanged);
+            Info = null;
+            if (_stateTimer != null)
+                _stateTimer.Dispose();
+            _manuRestartEvent.Close();
         }
 
         /// <summary>
@@ -215,6 +219,7 @@ namespace MCommon
         /// null.
         /// </summary>
         ClientInfoClient info = null;
+        readonly object _infoLock = new object();
         ///
         /// it is required to run this code in another thread context
         /// 
@@ -224,11 +229,14 @@ namespace MCommon
             {
                 // Built on first use from _cbImpl and its service watcher; after Info is set to
                 // null, the next read builds a new client.
-                if (info == null)
+                lock (_infoLock)
                 {
-                    info = new ClientInfoClient(_cbImpl, this._cbImpl._IMInfraISSerivceWatcher);
+                    if (info == null)
+                    {
+                        info = new ClientInfoClient(_cbImpl, this._cbImpl._IMInfraISSerivceWatcher);
+                    }
+                    return info;
                 }
-                return info;
             }
             set
             {

@@ -123,8 +123,20 @@ namespace MCommon.Tests
             Connecting.TMobileDialer.Dial(HotspotDial(), _rec);
             Assert.Equal(SystemErrorCodes.ERROR_CANCELLED, Connecting.TMobileDialer.Break().WLanResult);
             Assert.Contains("TMobileHS error ERROR_CANCELLED", _rec.Events);
-            StartLogin("secret"); // a redial after the break still logs in
+            // A break in the login stage sets the break event; a redial after it still logs in.
+            Connecting.TMobileDialer.Dial(HotspotDial(), _rec);
+            Assert.True(TestHosts.WaitFor(() => EngineField("_DialState").ToString() == "TMobileLogin"));
+            Connecting.TMobileDialer.Break();
+            StartLogin("secret");
             Assert.True(_rec.WaitFor("TMobileHS ONLINE S_OK"));
+        }
+
+        object Engine() { return typeof(MCommon.Dialer.Dialer).GetField("_engine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Connecting.TMobileDialer); }
+
+        object EngineField(string name)
+        {
+            var engine = Engine();
+            return engine.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
         }
 
         /// <summary>
@@ -134,9 +146,9 @@ namespace MCommon.Tests
         {
             Connecting.TMobileDialer.Dial(HotspotDial(), _rec);
             Assert.True(_rec.WaitFor("TMobileHS progress Connected"));
-            var engine = typeof(MCommon.Dialer.Dialer).GetField("_engine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Connecting.TMobileDialer);
+            var engine = Engine();
             var callback = (TMobileHSSession.tmobHS_cbfunc_t)Delegate.CreateDelegate(typeof(TMobileHSSession.tmobHS_cbfunc_t), engine, "tmobHS_cbfunc_t");
-            var breakEvent = (ManualResetEvent)engine.GetType().GetField("_BreakEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+            var breakEvent = (ManualResetEvent)EngineField("_BreakEvent");
             Connecting.TMobileHSSession.Connect(IntPtr.Zero, callback, breakEvent, "tmobile", "user", password, Auth());
         }
 

@@ -126,6 +126,10 @@ namespace MCommon.Tests
         [Fact]
         public void RefusedAccessAndUnknownLogoffAreReported()
         {
+            // After the logout the gateway answers the login result URL with an error page.
+            var loggedOut = LoggedIn();
+            loggedOut.Logout();
+            Assert.Equal(WLANERRES.NAVIGATE_NOTOK, loggedOut.ProcessAuthenticateOK());
             _gateway.AccessGranted = false;
             var provider = Provider();
             Assert.Equal(WLANERRES.NONE, provider.DoAuthenticate("", "", "user", "secret"));

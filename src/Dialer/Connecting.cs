@@ -132,11 +132,14 @@ namespace MCommon.Dialer
 
             // Returns true only when a session already exists; the callback is attached to that
             // session, and no new session is created.
-            if (IsTMobileHSSessionAlive)
+            lock (_modulelock)
             {
-                IDialerSession session = __TMobileHSSession;
-                session.Attach(callback);
-                result = true;
+                if (IsTMobileHSSessionAlive)
+                {
+                    IDialerSession session = __TMobileHSSession;
+                    session.Attach(callback);
+                    result = true;
+                }
             }
             return result;
         }
@@ -168,9 +171,11 @@ diese Datei wird von verschiedenen Threads benutzt
             get
             {
                 lock (_modulelock)
+                {
                     if (__TMobileHSSession == null)
                         __TMobileHSSession = new TMobileHSSession();
-                return __TMobileHSSession;
+                    return __TMobileHSSession;
+                }
             }
             set
             {

@@ -131,7 +131,7 @@ namespace MCommon.Dialer
             {
                 Res.TMobileHSResult = WLANERRES.NOTCONNECTED;
             }
-            return this._Res;
+            return Res;
         }
 
         /// <summary>

@@ -271,8 +271,8 @@ namespace MCommon.Helper
                     }
                 }
 
-                // Only the first four parts are joined back together.
-                ip = string.Format("{0}.{1}.{2}.{3}", ipparts[0], ipparts[1], ipparts[2], ipparts[3]);
+                // At most the first four parts are joined back together.
+                ip = string.Join(".", ipparts, 0, Math.Min(ipparts.Length, 4));
 
                 return ip;
             }

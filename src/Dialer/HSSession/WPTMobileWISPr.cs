@@ -274,6 +274,10 @@ namespace MCommon.Dialer.HSSession
                     result = WLANERRES.NAVIGATE_NOTOK;
                 }
             }
+            else
+            {
+                result = WLANERRES.NAVIGATE_NOTOK;
+            }
 
             return result;
         }
