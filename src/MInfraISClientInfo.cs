@@ -1,7 +1,8 @@
 /*
  * Keeps a client of the local info service and reacts to two system events for it. The constructor
  * subscribes to power-mode and user-preference changes on SystemEvents, and Dispose removes both
- * handlers and releases the Info client, the resume timer and the wait handle. On suspend the scan in _main is stopped. On resume the synced lists are dropped at
+ * handlers and releases the Info client, the resume timer and the wait handle.
+ * On suspend the scan in _main is stopped. On resume the synced lists are dropped at
  * once and the scan is restarted about six seconds later, either on a background thread or, if
  * that thread can't be started, on a timer that fires once. Preference changes read the proxy
  * settings and push them to the service for ClientGuid. The list getters all go through the lazily
