@@ -108,12 +108,12 @@ namespace MCommon.Dialer
         DialResult Start();
         DialResult Stop();
         DialResult Break();
-        DialResult PreCheckDialParam(DialParameter dialParamter, IntPtr Owner);
-        DialResult Dial(DialParameter dialParamter);
+        DialResult PreCheckDialParam(DialParameter dialParameter, IntPtr Owner);
+        DialResult Dial(DialParameter dialParameter);
         DialResult Hangup();
         DialResult Hangup(bool withSignal);
-        DialResult Hangup(DialParameter dialParamter);
-        Int64 GetLastErrorExtInfo(out WebExceptionStatus plExtrror, out String pszBuffer);
+        DialResult Hangup(DialParameter dialParameter);
+        Int64 GetLastErrorExtInfo(out WebExceptionStatus plExtError, out String pszBuffer);
         SystemErrorCodes GetIPaddresses(out IPAddress adapter, out IPAddress server);
     }
 

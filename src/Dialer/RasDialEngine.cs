@@ -39,9 +39,9 @@ namespace MCommon.Dialer
             return _Res;
         }
 
-        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParamter, IntPtr Owner)
+        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParameter, IntPtr Owner)
         {
-            _Res.HasDialError = dialParamter == null || String.IsNullOrEmpty(dialParamter.ProfileName);
+            _Res.HasDialError = dialParameter == null || String.IsNullOrEmpty(dialParameter.ProfileName);
             if (_Res.HasDialError)
             {
                 _Res.DialError = DialError.IFT_E_PARAMERROR;
@@ -50,9 +50,9 @@ namespace MCommon.Dialer
             return _Res;
         }
 
-        DialResult IDialerEngine.Dial(DialParameter dialParamter)
+        DialResult IDialerEngine.Dial(DialParameter dialParameter)
         {
-            _ProfileName = dialParamter.ProfileName;
+            _ProfileName = dialParameter.ProfileName;
             cdialer_SignalProgressDialNumbernName(_ProfileName, "RAS");
             cdialer_SendProgressMsg(DialState.Connecting);
             IntPtr handle;
@@ -101,15 +101,15 @@ namespace MCommon.Dialer
             return _Res;
         }
 
-        DialResult IDialerEngine.Hangup(DialParameter dialParamter)
+        DialResult IDialerEngine.Hangup(DialParameter dialParameter)
         {
-            _ProfileName = dialParamter == null ? null : dialParamter.ProfileName;
+            _ProfileName = dialParameter == null ? null : dialParameter.ProfileName;
             return (this as IDialerEngine).Hangup();
         }
 
-        Int64 IDialerEngine.GetLastErrorExtInfo(out WebExceptionStatus plExtrror, out String pszBuffer)
+        Int64 IDialerEngine.GetLastErrorExtInfo(out WebExceptionStatus plExtError, out String pszBuffer)
         {
-            plExtrror = WebExceptionStatus.Success;
+            plExtError = WebExceptionStatus.Success;
             pszBuffer = _Res.error.ToString();
             return (Int64)_Res.error;
         }

@@ -181,9 +181,9 @@ namespace MCommon.Dialer
         /// Otherwise it clears the result and, in the WLAN stage, lets the inner engine check the
         /// parameters, copying its error fields only when it reports an error.
         /// </summary>
-        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParamter, IntPtr Owner)
+        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParameter, IntPtr Owner)
         {
-            if (dialParamter == null || String.IsNullOrEmpty(dialParamter.ProfileName))
+            if (dialParameter == null || String.IsNullOrEmpty(dialParameter.ProfileName))
             {
                 this._Res.HasDialError = true;
                 this._Res.DialError = DialError.IFT_E_PARAMERROR;
@@ -211,7 +211,7 @@ namespace MCommon.Dialer
                     }
                     else
                     {
-                        this._WLanDialerRes = this._WLanDialer.PreCheckDialParam(dialParamter, Owner);
+                        this._WLanDialerRes = this._WLanDialer.PreCheckDialParam(dialParameter, Owner);
 
                         if (this._WLanDialerRes.HasDialError)
                         {
@@ -231,9 +231,9 @@ namespace MCommon.Dialer
         /// then dials only the WLAN stage. The login starts later from the ONLINE callback, not
         /// from this method.
         /// </summary>
-        DialResult IDialerEngine.Dial(DialParameter dialParamter)
+        DialResult IDialerEngine.Dial(DialParameter dialParameter)
         {
-            if (dialParamter == null || String.IsNullOrEmpty(dialParamter.ProfileName))
+            if (dialParameter == null || String.IsNullOrEmpty(dialParameter.ProfileName))
             {
                 this._Res.HasDialError = true;
                 this._Res.error = SystemErrorCodes.ERROR_INVALID_PARAMETER; //Wrong args: No profile name as a dial parameter
@@ -241,15 +241,15 @@ namespace MCommon.Dialer
             }
             else
             {
-                _ProfileName = dialParamter.ProfileName;
+                _ProfileName = dialParameter.ProfileName;
                 // `_guid` identifies the dialed adapter. It is later compared with
                 // `NetworkInterface.Id` and with the interface GUID of the best route.
-                _guid = dialParamter.WLanGuid.Value;
+                _guid = dialParameter.WLanGuid.Value;
                 _Res.HasDialError = false;
-                _EMailKennwort = dialParamter.EMailKennwort;
-                _EMailUser = dialParamter.EMailUser;
-                _StartTMobVPN = dialParamter.VPNClientafterDial;
-                _HotspotAuth = dialParamter.HotspotAuth;
+                _EMailKennwort = dialParameter.EMailKennwort;
+                _EMailUser = dialParameter.EMailUser;
+                _StartTMobVPN = dialParameter.VPNClientafterDial;
+                _HotspotAuth = dialParameter.HotspotAuth;
                 // Resetting the stage lets a redial after an earlier login or hangup start again
                 // with the WLAN connection.
                 _DialState = TMobileDialState.WlanDial;
@@ -282,7 +282,7 @@ namespace MCommon.Dialer
                 // given to the session's `Connect`.
                 if (this._WLanDialer != null)
                 {
-                    this._WLanDialerRes = this._WLanDialer.Dial(dialParamter);
+                    this._WLanDialerRes = this._WLanDialer.Dial(dialParameter);
 
                     if (this._WLanDialerRes.HasDialError)
                     {
@@ -402,9 +402,9 @@ namespace MCommon.Dialer
         /// Validates the parameter in the same way as `Dial`. A valid call acts like the
         /// parameterless `Hangup`, and the profile name is not used further.
         /// </summary>
-        DialResult IDialerEngine.Hangup(DialParameter dialParamter)
+        DialResult IDialerEngine.Hangup(DialParameter dialParameter)
         {
-            if (dialParamter == null || String.IsNullOrEmpty(dialParamter.ProfileName))
+            if (dialParameter == null || String.IsNullOrEmpty(dialParameter.ProfileName))
             {
                 this._Res.error = SystemErrorCodes.ERROR_INVALID_PARAMETER; //Wrong args: No profile name as a dial parameter
                 this.SignalSetError(this._Res.error);
@@ -421,7 +421,7 @@ namespace MCommon.Dialer
         /// every other DialError it comes from the inner WLAN engine. For example, after `Hangup`
         /// maps UNEXP_NET_ERR to IFT_E_DIAL_TMOBILE_OTHER, the session is asked.
         /// </summary>
-        Int64 IDialerEngine.GetLastErrorExtInfo(out System.Net.WebExceptionStatus plExtrror, out String pszBuffer)
+        Int64 IDialerEngine.GetLastErrorExtInfo(out System.Net.WebExceptionStatus plExtError, out String pszBuffer)
         {
             Int64 ret = 0;
             if (DialError.IFT_E_DIAL_TMOBILE_WRONGCREDENTIALS == this._Res.DialError
@@ -430,11 +430,11 @@ namespace MCommon.Dialer
             || DialError.IFT_E_DIAL_TMOBILE_SYSERROR == this._Res.DialError
             || DialError.IFT_E_DIAL_TMOBILE_OTHER == this._Res.DialError)
             {
-                ret = Connecting.TMobileHSSession.GetLastErrorExtInfo(out plExtrror, out pszBuffer);
+                ret = Connecting.TMobileHSSession.GetLastErrorExtInfo(out plExtError, out pszBuffer);
             }
             else
             {
-                ret = this._WLanDialer.GetLastErrorExtInfo(out plExtrror, out pszBuffer);
+                ret = this._WLanDialer.GetLastErrorExtInfo(out plExtError, out pszBuffer);
             }
             return ret;
         }
@@ -716,7 +716,7 @@ namespace MCommon.Dialer
             }
         }
 
-        private WLANCONNSTATE m_eLasteState;
+        private WLANCONNSTATE m_eLastState;
         private WLanDialEngine.WLanEvent m_eLastWLanEventError;
 
         /// <summary>
@@ -812,7 +812,7 @@ namespace MCommon.Dialer
                         // the last state is not overwritten.
                         if (WLANCONNSTATE.undef !=  eState)
                         {
-                            this.m_eLasteState = eState;
+                            this.m_eLastState = eState;
                             lWLanEvent = (this._WLanDialer as WLanDialEngine).priv_CheckDialEvent(eStateTmp, lWLanError);
                         }
 

@@ -56,9 +56,9 @@ namespace MCommon.Dialer
             return _Res;
         }
 
-        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParamter, IntPtr Owner)
+        DialResult IDialerEngine.PreCheckDialParam(DialParameter dialParameter, IntPtr Owner)
         {
-            _Res.HasDialError = dialParamter == null || String.IsNullOrEmpty(dialParamter.ProfileName) || !dialParamter.WLanGuid.HasValue;
+            _Res.HasDialError = dialParameter == null || String.IsNullOrEmpty(dialParameter.ProfileName) || !dialParameter.WLanGuid.HasValue;
             if (_Res.HasDialError)
             {
                 _Res.DialError = DialError.IFT_E_PARAMERROR;
@@ -70,10 +70,10 @@ namespace MCommon.Dialer
         /// <summary>
         /// Starts the connection; ONLINE follows from the adapter's CONNECTED notification.
         /// </summary>
-        DialResult IDialerEngine.Dial(DialParameter dialParamter)
+        DialResult IDialerEngine.Dial(DialParameter dialParameter)
         {
-            _ProfileName = dialParamter.ProfileName;
-            _guid = dialParamter.WLanGuid.Value;
+            _ProfileName = dialParameter.ProfileName;
+            _guid = dialParameter.WLanGuid.Value;
             _Res.IsDialFinished = false;
             SignalAppendProtokoll("Dial", _ProfileName + " : " + _guid);
             _Res.WLanResult = WlanDevice.Connect(_guid, _ProfileName, OnNotification);
@@ -105,21 +105,21 @@ namespace MCommon.Dialer
             return _Res;
         }
 
-        DialResult IDialerEngine.Hangup(DialParameter dialParamter)
+        DialResult IDialerEngine.Hangup(DialParameter dialParameter)
         {
-            if (dialParamter == null || !dialParamter.WLanGuid.HasValue)
+            if (dialParameter == null || !dialParameter.WLanGuid.HasValue)
             {
                 _Res.error = SystemErrorCodes.ERROR_INVALID_PARAMETER;
                 _master.SetError(_type, _Res.error);
                 return _Res;
             }
-            _guid = dialParamter.WLanGuid.Value;
+            _guid = dialParameter.WLanGuid.Value;
             return (this as IDialerEngine).Hangup();
         }
 
-        Int64 IDialerEngine.GetLastErrorExtInfo(out WebExceptionStatus plExtrror, out String pszBuffer)
+        Int64 IDialerEngine.GetLastErrorExtInfo(out WebExceptionStatus plExtError, out String pszBuffer)
         {
-            plExtrror = WebExceptionStatus.Success;
+            plExtError = WebExceptionStatus.Success;
             pszBuffer = _Res.WLanResult.ToString();
             return (Int64)_Res.WLanResult;
         }
