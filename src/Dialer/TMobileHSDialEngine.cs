@@ -99,7 +99,7 @@ namespace MCommon.Dialer
                 this._WLanDialer.Start();
 
                 this._Res.TMobileHSResult = WLANERRES.NONE;
-                this._Res.error = 0;
+                this._Res.error = SystemErrorCodes.ERROR_SUCCESS;
                 this._Res.DialError = DialError.undef_IFT; 
             }
             else
@@ -127,7 +127,7 @@ namespace MCommon.Dialer
                 Res.error = lDialResultWLAN.error;
             }
 
-            if (Res.WLanResult != 0)
+            if (Res.WLanResult != SystemErrorCodes.ERROR_SUCCESS)
             {
                 Res.TMobileHSResult = WLANERRES.NOTCONNECTED;
             }
@@ -156,12 +156,12 @@ namespace MCommon.Dialer
                 }
 
                 // A dial that already finished without error is not reported as cancelled:
-                // `WLanResult` is cleared to 0. Otherwise the dial is marked finished and, unless
-                // an error is already recorded, ERROR_CANCELLED is stored and signalled to the
-                // master.
+                // `WLanResult` is cleared to ERROR_SUCCESS. Otherwise the dial is marked finished
+                // and, unless an error is already recorded, ERROR_CANCELLED is stored and
+                // signalled to the master.
                 if (_Res.IsDialFinished && !_Res.HasDialError)
                 {
-                    this._Res.WLanResult = 0;
+                    this._Res.WLanResult = SystemErrorCodes.ERROR_SUCCESS;
                 }
                 else
                 {
@@ -197,7 +197,7 @@ namespace MCommon.Dialer
                 this._Res.DialError = DialError.S_OK;
 
                 this._Res.TMobileHSResult = WLANERRES.NONE;
-                this._Res.error = 0;
+                this._Res.error = SystemErrorCodes.ERROR_SUCCESS;
 
                 // Only the WLAN stage has parameters to check. If `Start` has not created the
                 // inner engine, ERROR_INVALID_HANDLE is reported.
@@ -622,10 +622,10 @@ namespace MCommon.Dialer
 
                         //Stage Check if DNS Hostname is available
                         Boolean isDNSLookupExceptionSeen = false;
-                        Boolean wlanInterface = false; ;
+                        Boolean isWLanBestRoute = false;
 
                         // The route check runs only when the adapter and an IPv4 address were
-                        // found. Otherwise `wlanInterface` stays false, and the dial fails below
+                        // found. Otherwise `isWLanBestRoute` stays false, and the dial fails below
                         // as a wrong route.
                         if (wLanInterface != null && wlanAdapterIP != null)
                         {
@@ -634,17 +634,17 @@ namespace MCommon.Dialer
                                 System.Net.IPHostEntry lHostEntry = System.Net.Dns.GetHostEntry("hotspot.t-mobile.net");
                                 if (lHostEntry.AddressList != null && lHostEntry.AddressList.Length > 0)
                                 {
-                                    SystemErrorCodes wreslt = 0;
+                                    SystemErrorCodes routeResult = SystemErrorCodes.ERROR_SUCCESS;
                                     Guid bestIntGuid = Guid.Empty;
                                     System.Net.IPAddress bestIntGateway = null;
                                     // Asks the routing table which interface would carry traffic
                                     // to the first resolved address of the login host. The check
-                                    // passes only when the call returns 0 and that interface is
-                                    // the dialed adapter.
-                                    wreslt = IpRoutingHelper.GetBestRouteAndInterface(lHostEntry.AddressList[0], new System.Net.IPAddress(0), ref bestIntGuid, ref bestIntGateway);
-                                    if (wreslt == 0 && bestIntGuid.Equals(_guid))
+                                    // passes only when the call returns ERROR_SUCCESS and that
+                                    // interface is the dialed adapter.
+                                    routeResult = IpRoutingHelper.GetBestRouteAndInterface(lHostEntry.AddressList[0], System.Net.IPAddress.Any, ref bestIntGuid, ref bestIntGateway);
+                                    if (routeResult == SystemErrorCodes.ERROR_SUCCESS && bestIntGuid.Equals(_guid))
                                     {
-                                        wlanInterface = true;
+                                        isWLanBestRoute = true;
                                     }
                                 }
                             }
@@ -660,7 +660,7 @@ namespace MCommon.Dialer
                         // the route does not pass through the dialed adapter. It is then reported
                         // as OFFLINE with IFT_E_DIAL_TMOBILENOTBESTROUTE and
                         // WPAX_INCOMPATIBLE_SETTINGS, and the stage stays TMobileLogin.
-                        if (!isDNSLookupExceptionSeen && !wlanInterface)
+                        if (!isDNSLookupExceptionSeen && !isWLanBestRoute)
                         {
                             DialError = DialError.IFT_E_DIAL_TMOBILENOTBESTROUTE;
                             lDialResult.DialError = DialError;
@@ -697,7 +697,7 @@ namespace MCommon.Dialer
                     else if (_DialState == TMobileDialState.TMobileLogin)
                     {
                         // if we have a last error .. it is relevant.. 
-                        if (this.m_lLastConnectionError == 0)
+                        if (this.m_lLastConnectionError == WLANERRES.NONE)
                         {
                             DialError = this._Res.DialError; //get the last dial error from dial error bits detected in assessEvent !
                         }
@@ -720,10 +720,10 @@ namespace MCommon.Dialer
         private WLanDialEngine.WLanEvent m_eLastWLanEventError;
 
         /// <summary>
-        /// Last non-zero session error recorded by `AnalyzeEvent`. A value of 0 makes an OFFLINE in
-        /// the login stage report `_Res.DialError`.
+        /// Last session error other than NONE recorded by `AnalyzeEvent`. NONE makes an OFFLINE
+        /// in the login stage report `_Res.DialError`.
         /// </summary>
-        private WLANERRES m_lLastConnectionError = 0;
+        private WLANERRES m_lLastConnectionError = WLANERRES.NONE;
 
         /// <summary>
         /// Callback the session calls during `Connect`. It acts only in the login and keep-alive
@@ -816,9 +816,9 @@ namespace MCommon.Dialer
                             lWLanEvent = (this._WLanDialer as WLanDialEngine).priv_CheckDialEvent(eStateTmp, lWLanError);
                         }
 
-                        // A non-zero error code is recorded in the fields that later steer OFFLINE
+                        // An error code other than NONE is recorded in the fields that later steer OFFLINE
                         // handling and `GetLastErrorExtInfo`.
-                        if (0 != lWLanError)
+                        if (WLANERRES.NONE != lWLanError)
                         {
                             this.m_eLastWLanEventError = lWLanEvent; //save last error ..
                             this.m_lLastConnectionError = lWLanError;
