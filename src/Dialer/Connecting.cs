@@ -109,8 +109,7 @@ namespace MCommon.Dialer
                 dp.ProfileName = SSIDorProfileName;
                 dp.WLanGuid = interfaceGuid;
                 dp.DialProtocolFileName = DialProtocolFileName;
-                DialResult dr = TMobileDialer.Hangup(dp, null);
-                return dr;
+                return TMobileDialer.Hangup(dp, null);
             }
         }
 

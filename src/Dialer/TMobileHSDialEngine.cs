@@ -738,8 +738,6 @@ namespace MCommon.Dialer
                 switch (eType)
                 {
                     case TMobileHSSession.MSG_WLANCB.WLANCONNINTERNAL:
-                        CONNINTERNAL_LEVEL lConnectLevel = (CONNINTERNAL_LEVEL)wparam;
-                        String message1 = (string)lparam;
                         break;
 
                     case TMobileHSSession.MSG_WLANCB.WLANCONNEVENT:
@@ -781,8 +779,6 @@ namespace MCommon.Dialer
                         break;
 
                     case TMobileHSSession.MSG_WLANCB.WLANCONNINTERNAL:
-                        CONNINTERNAL_LEVEL lConnectLevel = (CONNINTERNAL_LEVEL)wparam;
-                        String message1 = (string)lparam;
                         break;
 
                     default:
@@ -804,7 +800,6 @@ namespace MCommon.Dialer
             {
                 case TMobileDialState.TMobileLogin:
                     {
-                        WLANCONNSTATE eStateTmp = eState;
                         WLanDialEngine.WLanEvent lWLanEvent = WLanDialEngine.WLanEvent.UNDEF;
                         DialError lDialError = DialError.S_OK;
 
@@ -813,7 +808,7 @@ namespace MCommon.Dialer
                         if (WLANCONNSTATE.undef !=  eState)
                         {
                             this.m_eLastState = eState;
-                            lWLanEvent = (this._WLanDialer as WLanDialEngine).priv_CheckDialEvent(eStateTmp, lWLanError);
+                            lWLanEvent = (this._WLanDialer as WLanDialEngine).priv_CheckDialEvent(eState, lWLanError);
                         }
 
                         // An error code other than NONE is recorded in the fields that later steer OFFLINE

@@ -42,14 +42,12 @@ namespace MCommon.Helper
         public static UInt32[] Get24GHzChannels()
         {
             // Each call returns a new array.
-            UInt32[] channels = new UInt32[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13 };
-            return channels;
+            return new UInt32[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13 };
         }
 
         public static UInt32[] Get5GHzChannels()
         {
-            UInt32[] channels = new UInt32[] { 36, 40, 44, 48, 52, 56, 60, 64, 100, 104, 108, 112, 116, 120, 124, 128, 132, 136, 140 };
-            return channels;
+            return new UInt32[] { 36, 40, 44, 48, 52, 56, 60, 64, 100, 104, 108, 112, 116, 120, 124, 128, 132, 136, 140 };
         }
     }
 }

@@ -75,9 +75,7 @@ namespace MCommon.Dialer.HSSession
                     SignalProviderSessManagResult(wParam, lParam);
                     break;
                 case WlanAliveTicker.TickerEvents.ETICKEVENTS.Ticket2Gateway_OnTimerResult:
-                    var result = wParam;
-                    result = SignalTicketSentFromTicker(result, lParam);
-                    return result;
+                    return SignalTicketSentFromTicker(wParam, lParam);
                 default:
                     break;
             }
