@@ -200,20 +200,20 @@ namespace MCommon.Dialer.HSSession
             // Only 301, 302 and 303 are followed, and only for one hop.
             if (statusCode == System.Net.HttpStatusCode.MovedPermanently || statusCode == System.Net.HttpStatusCode.Found || statusCode == System.Net.HttpStatusCode.SeeOther)
             {
-                String instr = http.GetNewLocationOnRedirect();
-                SignalHTTPRedirection(instr);
+                String location = http.GetNewLocationOnRedirect();
+                SignalHTTPRedirection(location);
 
-                String inheah = null;
+                String query = null;
                 // The location is split at its first question mark: for "x/p?a=1&b=2" the POST
                 // goes to "x/p" and "a=1&b=2" is passed as the last Navigate argument; without a
                 // question mark the whole location is used and that argument stays null.
-                int iWinHTTPHeader = instr.IndexOf("?", 0);
-                if (iWinHTTPHeader != -1)
+                int queryStart = location.IndexOf("?", 0);
+                if (queryStart != -1)
                 {
-                    inheah = instr.Substring(iWinHTTPHeader + 1);
-                    instr = instr.Substring(0, iWinHTTPHeader);
+                    query = location.Substring(queryStart + 1);
+                    location = location.Substring(0, queryStart);
                 }
-                http = m_session.Navigate(HttpRequest.HTTP_VERB.HTTP_VERB_POST, instr, false, 1, inheah);
+                http = m_session.Navigate(HttpRequest.HTTP_VERB.HTTP_VERB_POST, location, false, 1, query);
                 if (http.NavigateCode != WLANERRES.NONE)
                 {
                     m_dwErrorFromInternet = http.WebStatus;
