@@ -283,7 +283,7 @@ namespace MCommon
                 {
                     // The service call runs on a background thread so the event handler returns at
                     // once; exceptions from the call are logged on that thread.
-                    ThreadStart setProxySetingsThread = new ThreadStart(() =>
+                    ThreadStart setProxySettingsThread = new ThreadStart(() =>
                     {
                         try
                         {
@@ -295,7 +295,7 @@ namespace MCommon
                         }
                     });
 
-                    var workThread = new Thread(setProxySetingsThread);
+                    var workThread = new Thread(setProxySettingsThread);
                     workThread.Name = "UserPreferenceChanged";
                     workThread.IsBackground = true;
                     workThread.Start();
