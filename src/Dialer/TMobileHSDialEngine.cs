@@ -811,8 +811,8 @@ namespace MCommon.Dialer
                             lWLanEvent = (this._WLanDialer as WLanDialEngine).priv_CheckDialEvent(eState, lWLanError);
                         }
 
-                        // An error code other than NONE is recorded in the fields that later steer OFFLINE
-                        // handling and `GetLastErrorExtInfo`.
+                        // An error code other than NONE is recorded in the fields that later steer
+                        // OFFLINE handling and `GetLastErrorExtInfo`.
                         if (WLANERRES.NONE != lWLanError)
                         {
                             this.m_eLastWLanEventError = lWLanEvent; //save last error ..
